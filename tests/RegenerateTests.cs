@@ -39,8 +39,9 @@ public class RegenerateTests
         {
             p.StandardInput.Write(answers);
             p.StandardInput.Close();
-            output = p.StandardOutput.ReadToEnd();
+            var read = p.StandardOutput.ReadToEndAsync();
             Assert.True(p.WaitForExit(60000), "the program did not end");
+            output = read.Result;
         }
         string text = File.ReadAllText(Path.Combine(dir, "CMakeLists.txt"));
         Directory.Delete(dir, true);

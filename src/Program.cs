@@ -18,9 +18,6 @@ namespace Regenerate_Console
             // doubled backslash, which Windows accepts.
             rgn.str_folder_start = AppDomain.CurrentDomain.BaseDirectory;
 
-            // Overwrite the previous file if it already exists
-            FileStream fs_CMakeLists = new FileStream(rgn.str_folder_start + "\\CMakeLists.txt", FileMode.Create, FileAccess.Write);
-
             rgn.str_component_srcs = "set(COMPONENT_SRCS ";
             // Seeds the include list with an empty entry and the root folder before any subfolders
             // are appended.
@@ -30,6 +27,9 @@ namespace Regenerate_Console
             // component folder it describes.
             rgn.TreeScan(rgn.str_folder_start, rgn.str_folder_start);
 
+            // Overwrite the previous file if it already exists; opened only after the scan, so a
+            // failed scan leaves it as it was
+            FileStream fs_CMakeLists = new FileStream(rgn.str_folder_start + "\\CMakeLists.txt", FileMode.Create, FileAccess.Write);
             StreamWriter sw_CMakeLists = new StreamWriter(fs_CMakeLists);
 
             Console.Write("Add EPP additional flags? (default YES, insert NO to avoid insertion): ");

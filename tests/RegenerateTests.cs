@@ -17,7 +17,7 @@ public class RegenerateTests
 
     // Makes a component folder, copies the exe into it, runs it there under Mono with the answers
     // on its standard input and returns the CMakeLists.txt that it wrote.
-    string Run(string answers, string oldCMakeLists = null)
+    string Run(string answers, string oldCMakeLists = null, bool lockedFolder = false)
     {
         string dir = Path.Combine(Path.GetTempPath(), "regen-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "Hmi", "deep"));
@@ -27,12 +27,21 @@ public class RegenerateTests
         if (oldCMakeLists != null)
             File.WriteAllText(Path.Combine(dir, "CMakeLists.txt"), oldCMakeLists);
         File.Copy(Path.Combine(AppContext.BaseDirectory, "Regenerate_Console.exe"), Path.Combine(dir, "Regenerate_Console.exe"));
+        // A subfolder that the scan may not read; root is denied nothing, so the program then runs
+        // as nobody, with write access to the old CMakeLists.txt.
+        bool asNobody = lockedFolder && Environment.UserName == "root";
+        if (lockedFolder)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "locked"), UnixFileMode.None);
+            File.SetUnixFileMode(Path.Combine(dir, "CMakeLists.txt"), (UnixFileMode)0b110_110_110);
+        }
 
-        var start = new ProcessStartInfo("mono", "Regenerate_Console.exe")
+        var start = new ProcessStartInfo(asNobody ? "setpriv" : "mono", (asNobody ? "--reuid=65534 --regid=65534 --clear-groups mono " : "") + "Regenerate_Console.exe")
         {
             WorkingDirectory = dir,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
+            RedirectStandardError = lockedFolder,
         };
         start.Environment["MONO_IOMAP"] = "all";
         using (Process p = Process.Start(start))
@@ -44,6 +53,8 @@ public class RegenerateTests
             output = read.Result;
         }
         string text = File.ReadAllText(Path.Combine(dir, "CMakeLists.txt"));
+        if (lockedFolder)
+            File.SetUnixFileMode(Path.Combine(dir, "locked"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         Directory.Delete(dir, true);
         return text;
     }
@@ -108,7 +119,7 @@ public class RegenerateTests
     }
 
     [Fact]
-    public void OldCMakeListsIsOverwritten()
+    public void OldCMakeListsIsOverwrittenButKeptWhenTheScanFails()
     {
         string old = new string('#', 5000) + "\nset(COMPONENT_SRCS old.c)\n";
 
@@ -116,5 +127,6 @@ public class RegenerateTests
 
         Assert.DoesNotContain("old.c", text);
         Assert.DoesNotContain("#", text);
+        Assert.Equal(old, Run("NO\n\n", old, lockedFolder: true));
     }
 }
